@@ -1,0 +1,278 @@
+using System;
+
+using Org.Mentalis.Proxy;
+
+using System.IO;
+
+using Org.Mentalis.Proxy.Http;
+
+using System.Net.NetworkInformation;
+
+using System.Net;
+
+using System.Net.Sockets;
+
+using System.Diagnostics;
+
+using System.Web;
+
+using fwptt.Data;
+
+using RequestsPlayer;
+
+using Microsoft.Win32;
+
+namespace fwptt
+{
+    public class IExplorerRecorder : IDisposable
+    {
+        IPAddress l_ProxyIP;
+        TestDefinition reqData = new TestDefinition();
+
+        public IExplorerRecorder()
+        {
+            l_ProxyIP = GetLocalIPAddress();
+        }
+
+        HttpListener httpListener;
+
+        Process ieRecordedProc = null;
+
+        object BackupProxyEnable;
+        object BackupProxyServer;
+        bool ProxyIsSet = false;
+
+        /// <summary>
+        /// Despite the field name, these entries are path suffixes to exclude, exposed through
+        /// ExcludedRequests.
+        /// </summary>
+        string[] l_AcceptedRequests = new string[] { "javascript" };
+        int l_ProxyPort = 10123;
+        bool l_StartIEAutomatically = false;
+
+        public void StartRecording()
+        {
+            StartProxy();
+            if (ieRecordedProc == null)
+            {
+                this.SetIEProxy();
+
+                if (StartIEAutomatically)
+                {
+                    ieRecordedProc = Process.Start("IExplore.exe");
+                    // Gives the new browser process time to start before polling; at most about
+                    // three seconds are spent waiting in total.
+                    System.Threading.Thread.Sleep(1000);
+                    for (int retry = 0; (retry < 20) && (!ieRecordedProc.Responding); retry++)
+                        System.Threading.Thread.Sleep(100);
+                }
+            }
+        }
+
+        public void StopRecording()
+        {
+			// The proxy stops before the browser is killed, so no further requests are recorded
+			// while the browser shuts down.
+			StopProxy();
+
+			if (ieRecordedProc != null)
+			{
+				try
+				{
+					// Kill throws if the process has already exited; that case is ignored.
+					ieRecordedProc.Kill();
+				}
+				catch{}
+			}
+			ieRecordedProc = null;
+			reqData.EndEdit();
+			reqData.AcceptChanges();
+
+			// Restoring the proxy settings last means the registry is restored even when no
+			// browser was started, because UnSetIEProxy checks ProxyIsSet.
+			UnSetIEProxy();
+        }
+
+
+        void ProcessRequest(string tmpURL, string Method, string PostData)
+        {
+            UriBuilder url = null;
+            // A URL that UriBuilder cannot parse is dropped without being recorded.
+            try
+            {
+                url = new UriBuilder(tmpURL);
+            }
+            catch
+            {
+                return;
+            }
+
+            for (int i = 0; i < ExcludedRequests.Length; ++i)
+            {
+                // Matches a suffix of the path, case-insensitively; an empty entry is skipped, and
+                // a path exactly equal to the entry is not excluded because the length must be
+                // strictly greater.
+                if ((ExcludedRequests[i].Length > 0) && (url.Path.Length > ExcludedRequests[i].Length) &&
+                                    url.Path.Substring(url.Path.Length - ExcludedRequests[i].Length, ExcludedRequests[i].Length).ToLower().Equals(ExcludedRequests[i].ToLower()))
+                    return;
+            }
+
+
+            Request req = (Request)reqData.Requests.AddNew();
+            // The new row is already counted by the view, so the first request gets index 2; Index
+            // is one above the current row count.
+            req.Index = reqData.Requests.DefaultView.Count + 1;
+
+            // The query and port are stored separately, so the URL keeps only the scheme, host and
+            // path.
+            req.URL = url.Scheme + "://" + url.Host + url.Path;
+            req.Port = url.Port;
+
+            string qs = url.Query.Trim();
+            // get QueryString for this request
+            if (qs.Length > 0)
+            {
+                // UriBuilder.Query keeps the leading '?', which must be removed before parsing.
+                if (qs[0] == '?')
+                    req.QueryParams = BaseTemplateExecuteClass.ParseRequestData(qs.Substring(1));
+                else
+                    req.QueryParams = BaseTemplateExecuteClass.ParseRequestData(qs);
+            }
+            req.RequestType = Method.ToUpper();
+
+            if (req.RequestType == "POST")
+                req.PostParams = BaseTemplateExecuteClass.ParseRequestData(HttpUtility.UrlDecode(PostData));
+
+            req.EndEdit();
+        }
+
+        public TestDefinition RequestsMade
+        {
+            get { reqData.EndEdit(); return reqData; }
+            set { reqData = value; }
+        }
+        public IPAddress ProxyIP
+        {
+            get { return l_ProxyIP; }
+            set { l_ProxyIP = value; }
+        }
+        public int ProxyPort
+        {
+            get { return l_ProxyPort; }
+            set { l_ProxyPort = value; }
+        }
+        public bool StartIEAutomatically
+        {
+            get { return l_StartIEAutomatically; }
+            set { l_StartIEAutomatically = value; }
+        }
+        public string[] ExcludedRequests
+        {
+            get { return l_AcceptedRequests; }
+            set { l_AcceptedRequests = value; }
+        }
+
+        void SetIEProxy()
+        {
+            lock (this)
+            {
+                // The system proxy is only redirected when this class launches the browser itself,
+                // and only once until UnSetIEProxy restores it.
+                if (ProxyIsSet || !StartIEAutomatically)
+                    return;
+
+                RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
+                // GetValue returns null when a value is absent; UnSetIEProxy then deletes the
+                // value instead of writing one back.
+                BackupProxyEnable = key.GetValue("ProxyEnable");
+                BackupProxyServer = key.GetValue("ProxyServer");
+
+                key.SetValue("ProxyEnable", 1);
+                key.SetValue("ProxyServer", l_ProxyIP.ToString() + ":" + l_ProxyPort.ToString());
+                key.Close();
+                ProxyIsSet = true;
+            }
+        }
+        void UnSetIEProxy()
+        {
+            lock (this)
+            {
+                if (ProxyIsSet)
+                {
+                    RegistryKey key = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings", true);
+                    // A missing backup means the value did not exist before, so it is removed to
+                    // restore the earlier state.
+                    if (BackupProxyEnable != null)
+                        key.SetValue("ProxyEnable", BackupProxyEnable);
+                    else
+                        key.DeleteValue("ProxyEnable", false);
+                    if (BackupProxyServer != null)
+                        key.SetValue("ProxyServer", BackupProxyServer);
+                    else
+                        key.DeleteValue("ProxyServer", false);
+                    key.Close();
+                    ProxyIsSet = false;
+                }
+            }
+        }
+
+        void StartProxy()
+        {
+            lock (this)
+            {
+                // Calling this a second time while the listener runs does nothing.
+                if (httpListener == null)
+                {
+                    IPAddress ProxyBindingAddress = null;
+                    if (ProxyIP != null)
+                        ProxyBindingAddress = ProxyIP;
+                    else
+                        ProxyBindingAddress = GetLocalIPAddress();
+
+                    httpListener = new HttpListener(ProxyBindingAddress, ProxyPort);
+                    httpListener.RequestResource += new ResourceRequested(httpListener_RequestResource);
+                    httpListener.Start();
+                }
+            }
+        }
+        void StopProxy()
+        {
+            lock (this)
+            {
+                if (httpListener != null)
+                    httpListener.Dispose();
+                httpListener = null;
+            }
+        }
+
+
+        IPAddress GetLocalIPAddress()
+        {
+            string hostName = string.Empty;
+            //Set Host Name
+            hostName = Dns.GetHostName();
+
+            //Get required instances
+            IPHostEntry ipEntry = Dns.GetHostEntry(hostName);
+
+            // This takes the first address the DNS lookup returns, which may be IPv6; a host with
+            // no addresses throws here.
+            return ipEntry.AddressList[0];
+        }
+
+        private void httpListener_RequestResource(HttpRequestInfo info)
+        {
+            ProcessRequest(info.RequestedPath, info.HttpRequestType, info.HttpPost);
+        }
+
+
+
+		public void Dispose()
+        {
+			StopRecording();
+			// This is safe to call twice, because StopRecording already restored the proxy and
+			// cleared ProxyIsSet.
+			UnSetIEProxy();
+        }
+    }
+}
