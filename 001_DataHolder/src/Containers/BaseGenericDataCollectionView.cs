@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Collections;
 using DataHolder.Containers.Property;
+using PropertyCollection = DataHolder.Containers.Property.PropertyCollection;
 
 
 namespace DataHolder.Containers

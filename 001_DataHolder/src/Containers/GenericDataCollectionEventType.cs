@@ -43,8 +43,4 @@ namespace DataHolder.Containers
     //Delegates
 
     internal delegate void PreSerializatonActionDelegate(Object data, SerializationHelper srinfo);
-
-    public delegate void GenericDataCollectionModified(GenericData ge, GenericDataCollectionEventType evType, int index);
-
-    public delegate void GenericDataPropertyModified(GenericData ge, GEChangeEventArgs args);
 }

@@ -3,7 +3,6 @@ using System;
 using DataHolder.Containers.Property;
 using DataHolder.DataPersistence;
 using DataHolder.Exceptions;
-using DataHolder.Containers.TypeDescriptor;
 
 using DataHolder.Containers;
 

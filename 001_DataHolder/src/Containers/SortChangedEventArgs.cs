@@ -3,7 +3,5 @@ using DataHolder.Containers.Property;
 
 namespace DataHolder.Containers
 {
-    // delegate
-    public delegate void SortChangedDelegate(GenericDataProperty property, ListSortDirection direction);
 
 }

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 
-using DataHolder.Containers.TypeDescriptor;
 using DataHolder.Exceptions;
 
 namespace DataHolder.DataPersistence

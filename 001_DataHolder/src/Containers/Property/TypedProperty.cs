@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using DataHolder.Data;
 
 namespace DataHolder.Containers.Property
 {

@@ -9,6 +9,7 @@ using DataHolder.Containers.Property;
 using DataHolder.DataPersistence.DBAProvider;
 using DataHolder.DataPersistence.DBAProvider.Properties;
 using DataHolder.Interfaces;
+using PropertyCollection = DataHolder.Containers.Property.PropertyCollection;
 
 namespace DataHolder.DataPersistence.DBAProvider
 {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using DataHolder.Containers;
 using DataHolder.Containers.Property;
-using DataHolder.Data;
 using DataHolder.DataPersistence.DBAProvider;
 
 namespace DataHolder.DataPersistence.Template

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
-using DataHolder.Filters;
 using DataHolder.Exceptions;
 using DataHolder.Interfaces;
 using DataHolder.DataPersistence.DBAProvider;

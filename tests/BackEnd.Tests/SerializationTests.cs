@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using DataHolder.Containers;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+	public class SerializationTests
+	{
+		internal static Person NewPerson(int id, string name, params string[] labels)
+		{
+			Person p = new Person();
+			p["Id"] = id;
+			p["Name"] = name;
+			p["Born"] = new DateTime(1990, 5, 17, 8, 30, 0);
+			p["Score"] = 12.5m;
+			ChildCollection children = new ChildCollection();
+			for (int i = 0; i < labels.Length; i++)
+			{
+				Child c = (Child)children.AddNew();
+				c["ChildId"] = i + 1;
+				c["Label"] = labels[i];
+			}
+			p["Children"] = children;
+			p.AcceptChanges();
+			return p;
+		}
+
+		[Fact]
+		public void XmlRoundTripKeepsValuesAndNestedCollection()
+		{
+			Person p = NewPerson(7, "Ann", "a", "b");
+			XmlSerializer ser = new XmlSerializer(typeof(Person));
+			StringWriter sw = new StringWriter();
+			ser.Serialize(sw, p);
+
+			Person back = (Person)ser.Deserialize(new StringReader(sw.ToString()));
+
+			Assert.Equal(7, back["Id"]);
+			Assert.Equal("Ann", back["Name"]);
+			Assert.Equal(new DateTime(1990, 5, 17, 8, 30, 0), back["Born"]);
+			Assert.Equal(12.5m, back["Score"]);
+			Assert.Equal(GenericDataState.Unchanged, back.State);
+			ChildCollection children = (ChildCollection)back["Children"];
+			Assert.Equal(2, children.Count);
+			Assert.Equal("b", children[1]["Label"]);
+			Assert.Equal(2, children[1]["ChildId"]);
+			Assert.True(children[0].IsNull("ParentId"));
+		}
+	}
+}
