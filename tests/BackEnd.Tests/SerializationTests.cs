@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
 using DataHolder.Containers;
 using Xunit;
@@ -15,14 +16,13 @@ namespace BackEnd.Tests
 			p["Name"] = name;
 			p["Born"] = new DateTime(1990, 5, 17, 8, 30, 0);
 			p["Score"] = 12.5m;
-			ChildCollection children = new ChildCollection();
+			ChildCollection children = (ChildCollection)p["Children"];
 			for (int i = 0; i < labels.Length; i++)
 			{
 				Child c = (Child)children.AddNew();
 				c["ChildId"] = i + 1;
 				c["Label"] = labels[i];
 			}
-			p["Children"] = children;
 			p.AcceptChanges();
 			return p;
 		}
@@ -47,6 +47,27 @@ namespace BackEnd.Tests
 			Assert.Equal("b", children[1]["Label"]);
 			Assert.Equal(2, children[1]["ChildId"]);
 			Assert.True(children[0].IsNull("ParentId"));
+		}
+
+		[Fact]
+		public void BinaryRoundTripKeepsDBNullValueTypes()
+		{
+			PersonCollection coll = new PersonCollection();
+			Person p = (Person)coll.AddNew();
+			p["Name"] = "Ann";
+			p.EndEdit();
+			BinaryFormatter bf = new BinaryFormatter();
+			MemoryStream ms = new MemoryStream();
+			bf.Serialize(ms, coll);
+			ms.Position = 0;
+
+			PersonCollection back = (PersonCollection)bf.Deserialize(ms);
+
+			Assert.Single(back);
+			Assert.Equal("Ann", back[0]["Name"]);
+			Assert.True(back[0].IsNull("Id"));
+			Assert.True(back[0].IsNull("Born"));
+			Assert.Equal(GenericDataState.Added, back[0].State);
 		}
 	}
 }

@@ -59,7 +59,7 @@ namespace BackEnd.Tests
 					new Property("Name", typeof(string)),
 					new Property("Born", typeof(DateTime)),
 					new Property("Score", typeof(decimal)),
-					new TypedProperty("Children", typeof(ChildCollection), false) });
+					new TypedProperty("Children", typeof(ChildCollection)) });
 			}
 		}
 	}

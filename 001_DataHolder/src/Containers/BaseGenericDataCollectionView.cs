@@ -308,9 +308,7 @@ namespace DataHolder.Containers
                     if (property.GetValue(this.innerCollection.GetObjectAt(Positions[i])).Equals(key))
                         return i;
                 }
-                // 0 is returned when no row matches, which is the same value as a match on the
-                // first row.
-                return 0;
+                return -1;
             }
         }
 
@@ -328,10 +326,10 @@ namespace DataHolder.Containers
                     if (cmp.Compare(key, this.innerCollection.GetObjectAt(this.Positions[i])[PropertyIndex]) == 0)
                         return i;
                 }
-                return 0;
+                return -1;
             }
             else
-                return 0;
+                return -1;
         }
 
         public int Find(string PropertyName, object key)

@@ -90,15 +90,15 @@ namespace DataHolder.Containers
         }
 
         /// <summary>
-        /// Versioned read. Values are only versioned for TypedProperty entries and while events are
-        /// not suppressed; otherwise the current value is returned. A missing snapshot falls back
-        /// to the current value.
+        /// Versioned read. Values are only versioned for scalar (non-TypedProperty) entries and
+        /// while events are not suppressed; otherwise the current value is returned. A missing
+        /// snapshot falls back to the current value.
         /// </summary>
         public object this[int PropertyIndex, GenericDataVersion vers]
         {
             get
             {
-                if(lSuppressEvents || !(lProperties[PropertyIndex] is TypedProperty))
+                if(lSuppressEvents || lProperties[PropertyIndex] is TypedProperty)
                     return lValues[PropertyIndex];
 
                 if (vers == GenericDataVersion.Current)
@@ -152,16 +152,17 @@ namespace DataHolder.Containers
             }
             set
             {
-                // Suppressed events or a non-typed property means a raw store: no snapshots, no
-                // state change and no notifications. Clone and ReadXml rely on this.
-                if(lSuppressEvents || !(lProperties[PropertyIndex] is TypedProperty))
+                // Suppressed events or a typed property (nested record or collection) means a raw
+                // store: no snapshots, no state change and no notifications. Clone and ReadXml rely
+                // on this.
+                if(lSuppressEvents || lProperties[PropertyIndex] is TypedProperty)
                 {
                     lValues[PropertyIndex] = value;
                 }
                 else
                 {
                     bool lChanged = false;
-                    // Properties that implement IComparer can skip no-op writes; any other typed
+                    // Properties that implement IComparer can skip no-op writes; any other
                     // property counts every assignment as a change.
                     if (lProperties[PropertyIndex] is System.Collections.IComparer)
                     {
@@ -467,7 +468,7 @@ namespace DataHolder.Containers
 
             int i;
             for (i = 0; i < lProperties.Count; i++)
-                lValues[i] = info.GetValue(lProperties[i].PropertyName,lProperties[i].PropertyType);
+                lValues[i] = info.GetValue(lProperties[i].PropertyName, typeof(object));
          
             
 
@@ -477,7 +478,7 @@ namespace DataHolder.Containers
 
                 for (i = 0; i < lProperties.Count; i++)
                     if (!lProperties[i].PropertyType.IsByRef)    
-                        lOriginalValues[i] = info.GetValue(OriginalValuesSerializationIdentifier + lProperties[i].PropertyName, lProperties[i].PropertyType);                       
+                        lOriginalValues[i] = info.GetValue(OriginalValuesSerializationIdentifier + lProperties[i].PropertyName, typeof(object));                       
 
             }
 
@@ -487,7 +488,7 @@ namespace DataHolder.Containers
 
                 for (i = 0; i < lProperties.Count; i++)
                     if (!lProperties[i].PropertyType.IsByRef)                    
-                        lIntermediarValues[i] = info.GetValue(IntermediarValuesSerializationIdentifier + lProperties[i].PropertyName, lProperties[i].PropertyType);                       
+                        lIntermediarValues[i] = info.GetValue(IntermediarValuesSerializationIdentifier + lProperties[i].PropertyName, typeof(object));                       
             }
         }
 
