@@ -5,6 +5,7 @@ using Org.Mentalis.Proxy;
 using System.IO;
 
 using Org.Mentalis.Proxy.Http;
+using HttpListener = Org.Mentalis.Proxy.Http.HttpListener;
 
 using System.Net.NetworkInformation;
 
@@ -119,8 +120,8 @@ namespace fwptt
 
 
             Request req = (Request)reqData.Requests.AddNew();
-            // The new row is already counted by the view, so the first request gets index 2; Index
-            // is one above the current row count.
+            // The new row is still Detached and hidden from the view, so Index is one above the
+            // requests recorded so far; the first request gets index 1.
             req.Index = reqData.Requests.DefaultView.Count + 1;
 
             // The query and port are stored separately, so the URL keeps only the scheme, host and
