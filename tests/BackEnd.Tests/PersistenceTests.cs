@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using DataHolder.Containers;
+using DataHolder.DataPersistence;
+using DataHolder.DataPersistence.DBAProvider;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+	public class PersistenceTests
+	{
+		/// <summary>
+		/// Writes down every hook call it gets for Person records.
+		/// </summary>
+		class RecordingAction : BaseOnPersistAction
+		{
+			public List<string> Calls = new List<string>();
+			public override Type CoveredType { get { return typeof(Person); } }
+			public override void OnAfterLoad(IDbConnection conn, IDbTransaction tran, DatabasePersistor persistor, CommandProvider cmdProvider, GenericData ge, GenericDataPropertiesHolder gdph, object PersistenceInfo) { Calls.Add("load " + ge["Name"]); }
+			public override void OnBeforeInsert(IDbConnection conn, IDbTransaction tran, DatabasePersistor persistor, CommandProvider cmdProvider, GenericData ge, GenericDataPropertiesHolder gdph, object PersistenceInfo) { Calls.Add("insert " + ge["Name"]); }
+			public override void OnAfterUpdate(IDbConnection conn, IDbTransaction tran, DatabasePersistor persistor, CommandProvider cmdProvider, GenericData ge, GenericDataPropertiesHolder gdph, object PersistenceInfo) { Calls.Add("updated " + ge["Name"]); }
+			public override void OnBeforeDelete(IDbConnection conn, IDbTransaction tran, DatabasePersistor persistor, CommandProvider cmdProvider, GenericData ge, GenericDataPropertiesHolder gdph, object PersistenceInfo) { Calls.Add("delete " + ge["Name"]); }
+		}
+
+		static PersonCollection LoadPeople(TestDatabase db)
+		{
+			SelectCommandOption all = new SelectCommandOption();
+			all.OrderByInfo.Add(new OrderByInfo("Id", ListSortDirection.Ascending));
+			return (PersonCollection)db.Actions().LoadData(typeof(PersonCollection), all);
+		}
+
+		static string[] Names(GenericDataCollection coll, string property)
+		{
+			List<string> names = new List<string>();
+			foreach (GenericData ge in coll)
+				names.Add((string)ge[property]);
+			return names.ToArray();
+		}
+
+		[Fact]
+		public void LoadDataFiltersOrdersAndLoadsDetails()
+		{
+			using (TestDatabase db = new TestDatabase())
+			{
+				DbActions actions = db.Actions();
+				RecordingAction action = new RecordingAction();
+				actions.Persistor.AddPersistorAction(action);
+				SelectCommandOption opt = new SelectCommandOption(CommandLockType.Nolock);
+				opt.DetailsLockType = CommandLockType.Rowlock;
+				opt.Sentence.Filters.Add(new ColumnFilterInfo("Id", FilterOperator.In, new[] { 1, 3, 4, 5 }));
+				FilterSentence either = new FilterSentence(FilterSentenceOperator.Or);
+				either.Filters.Add(new ColumnFilterInfo("Name", FilterOperator.CaseInsensitiveLike, "AN%"));
+				either.Filters.Add(new ColumnFilterInfo("Born", FilterOperator.IsNull, null));
+				either.Filters.Add(new ColumnFilterInfo("Id", FilterOperator.Equal, 3));
+				opt.Sentence.Sentences.Add(either);
+				opt.OrderByInfo.Add(new OrderByInfo("Name", ListSortDirection.Descending));
+
+				PersonCollection people = (PersonCollection)actions.LoadData(typeof(PersonCollection), opt);
+
+				Assert.Equal(new[] { "anna", "Cid", "Ann" }, Names(people, "Name"));
+				Assert.Equal(12.5m, people[2]["Score"]);
+				Assert.Equal(new DateTime(1990, 5, 17), people[2]["Born"]);
+				Assert.Equal(GenericDataState.Unchanged, people[2].State);
+				Assert.Equal(new[] { "a1", "a2" }, Names((ChildCollection)people[2]["Children"], "Label"));
+				Assert.Equal(new[] { "c1" }, Names((ChildCollection)people[1]["Children"], "Label"));
+				Assert.Empty((ChildCollection)people[0]["Children"]);
+				Assert.Equal(new[] { "load anna", "load Cid", "load Ann" }, action.Calls);
+			}
+		}
+
+		[Fact]
+		public void TopDistinctQueryByExampleAndJoinedSource()
+		{
+			using (TestDatabase db = new TestDatabase())
+			{
+				SelectCommandOption top = new SelectCommandOption();
+				top.SelectOptions.Top = 2;
+				top.SelectOptions.UseDistinct = true;
+				top.LoadTypedProperties = false;
+				top.OrderByInfo.Add(new OrderByInfo("Score", ListSortDirection.Descending));
+				Assert.Equal(new[] { "Ann", "Cid" }, Names(db.Actions().LoadData(typeof(PersonCollection), top), "Name"));
+
+				Child example = new Child();
+				example["Label"] = " a ";
+				SelectCommandOption byExample = new SelectCommandOption();
+				byExample.Sentence.Filters.Add(example);
+				Assert.Equal(new[] { "a1", "a2" }, Names(db.Actions().LoadData(typeof(ChildCollection), byExample), "Label"));
+
+				SelectCommandOption joined = new SelectCommandOption();
+				joined.OrderByInfo.Add(new OrderByInfo("Label", ListSortDirection.Descending));
+				Assert.Equal(new[] { "Cid", "Ann", "Ann" }, Names(db.Actions().LoadData(typeof(ChildWithParentCollection), joined), "ParentName"));
+			}
+		}
+
+		[Fact]
+		public void LoadDataPagedDataGivesOnePageAndTheRowCount()
+		{
+			using (TestDatabase db = new TestDatabase())
+			{
+				OrderByInfoCollection order = new OrderByInfoCollection();
+				order.Add(new OrderByInfo("Id", ListSortDirection.Ascending));
+				int rows;
+				GenericDataCollection page = db.Actions().LoadDataPagedData(out rows, typeof(PersonCollection), null, order, 2, 1, 0);
+				Assert.Equal(5, rows);
+				Assert.Equal(new[] { "Cid", "anna" }, Names(page, "Name"));
+				Assert.Equal(GenericDataState.Unchanged, page.GetObjectAt(0).State);
+			}
+		}
+
+		[Fact]
+		public void SaveDataInsertsUpdatesDeletesMasterAndDetails()
+		{
+			using (TestDatabase db = new TestDatabase())
+			{
+				PersonCollection people = LoadPeople(db);
+				people[1]["Name"] = "Bobby";
+				people[4].Delete();
+				Person eve = (Person)people.AddNew();
+				eve["Name"] = "Eve";
+				eve.EndEdit();
+				Child e1 = (Child)((ChildCollection)eve["Children"]).AddNew();
+				e1["Label"] = "e1";
+				e1.EndEdit();
+				Child a3 = (Child)((ChildCollection)people[0]["Children"]).AddNew();
+				a3["Label"] = "a3";
+				a3.EndEdit();
+				DbActions actions = db.Actions();
+				RecordingAction action = new RecordingAction();
+				actions.Persistor.AddPersistorAction(action);
+
+				actions.SaveData(people);
+
+				Assert.Equal(new[] { "updated Bobby", "delete Dan", "insert Eve" }, action.Calls);
+				Assert.Equal(5, people.Count);
+				Assert.Equal(6, eve["Id"]);
+				Assert.Equal(6, e1["ParentId"]);
+				Assert.Equal(1, a3["ParentId"]);
+				Assert.Equal(GenericDataState.Unchanged, eve.State);
+				Assert.Equal(GenericDataState.Unchanged, e1.State);
+
+				PersonCollection again = LoadPeople(db);
+				Assert.Equal(new[] { "Ann", "Bobby", "Cid", "anna", "Eve" }, Names(again, "Name"));
+				Assert.Equal(new[] { "a1", "a2", "a3" }, Names((ChildCollection)again[0]["Children"], "Label"));
+				Assert.Equal(new[] { "e1" }, Names((ChildCollection)again[4]["Children"], "Label"));
+			}
+		}
+
+		[Fact]
+		public void ConflictingUpdateRollsBackTheWholeSave()
+		{
+			using (TestDatabase db = new TestDatabase())
+			{
+				PersonCollection people = LoadPeople(db);
+				db.Execute("update Person set Name = @n where Id = @id", "@n", "Robert", "@id", 2);
+				Person fay = new Person();
+				fay["Name"] = "Fay";
+				fay.EndEdit();
+				people.Insert(0, fay);
+				people[2]["Name"] = "Bobby";
+
+				Assert.ThrowsAny<Exception>(() => db.Actions().SaveData(people));
+
+				Assert.Equal(GenericDataState.Added, fay.State);
+				Assert.Equal(GenericDataState.Modified, people[2].State);
+				Assert.Equal("Bobby", people[2]["Name"]);
+				Assert.Equal(new[] { "Ann", "Robert", "Cid", "anna", "Dan" }, Names(LoadPeople(db), "Name"));
+			}
+		}
+	}
+}
