@@ -95,6 +95,26 @@ namespace BackEnd.Tests
 		}
 
 		[Fact]
+		public void LoadDataWrapsFilterAndServerErrors()
+		{
+			using (TestDatabase db = new TestDatabase())
+			{
+				SelectCommandOption unmapped = new SelectCommandOption();
+				unmapped.Sentence.Filters.Add(new ColumnFilterInfo("Children", FilterOperator.Equal, 1));
+				Assert.Throws<ApplicationException>(() => db.Actions().LoadData(typeof(PersonCollection), unmapped));
+
+				SelectCommandOption emptyIn = new SelectCommandOption();
+				emptyIn.Sentence.Filters.Add(new ColumnFilterInfo("Id", FilterOperator.In, new int[0]));
+				Exception ex = Assert.Throws<ApplicationException>(() => db.Actions().LoadData(typeof(PersonCollection), emptyIn));
+				Assert.IsType<DataHolder.Exceptions.DataHolderPropertyException>(ex.InnerException);
+
+				db.Execute("drop table Child");
+				ex = Assert.Throws<ApplicationException>(() => db.Actions().LoadData(typeof(ChildCollection), new SelectCommandOption()));
+				Assert.IsType<System.Data.SqlClient.SqlException>(ex.InnerException);
+			}
+		}
+
+		[Fact]
 		public void LoadDataPagedDataGivesOnePageAndTheRowCount()
 		{
 			using (TestDatabase db = new TestDatabase())
