@@ -150,7 +150,7 @@ namespace SqlServerStandIn
         {
             BinaryReader l_In = AfterHeaders(p_Message);
             string l_Sql = Encoding.Unicode.GetString(p_Message, (int)l_In.BaseStream.Position, p_Message.Length - (int)l_In.BaseStream.Position);
-            if (!Execute(l_Sql, new Dictionary<string, object>(), TdsWriter.Done, 0x01))
+            if (!Execute(l_Sql, new Dictionary<string, object>(), TdsWriter.Done))
                 l_Writer.DoneToken(TdsWriter.Done, 0x02, 0, 0);
         }
 
@@ -175,7 +175,7 @@ namespace SqlServerStandIn
                 else if (i > 1)
                     l_Parameters[l_Name] = l_Value;
             }
-            if (Execute(l_Sql, l_Parameters, TdsWriter.DoneInProc, 0x01))
+            if (Execute(l_Sql, l_Parameters, TdsWriter.DoneInProc))
             {
                 l_Writer.ReturnStatus();
                 l_Writer.DoneToken(TdsWriter.DoneProc, 0x10, 0xE0, 0);
@@ -257,7 +257,7 @@ namespace SqlServerStandIn
         /// Runs each statement of the batch in turn and writes its answer; on the first error writes
         /// ERROR and answers false.
         /// </summary>
-        private bool Execute(string p_Sql, Dictionary<string, object> p_Parameters, byte p_DoneToken, ushort p_MoreStatus)
+        private bool Execute(string p_Sql, Dictionary<string, object> p_Parameters, byte p_DoneToken)
         {
             List<string> l_Statements = SqlTranslator.Split(p_Sql);
             for (int s = 0; s < l_Statements.Count; s++)
@@ -272,7 +272,7 @@ namespace SqlServerStandIn
                         foreach (KeyValuePair<string, object> l_Parameter in p_Parameters)
                             l_Command.Parameters.AddWithValue(l_Parameter.Key, l_Parameter.Value);
                         using (SqliteDataReader l_Reader = l_Command.ExecuteReader())
-                            WriteResult(l_Reader, SqlTranslator.CommandCode(l_Statements[s]), p_DoneToken, (ushort)(l_Last ? 0x10 : 0x10 | p_MoreStatus));
+                            WriteResult(l_Reader, SqlTranslator.CommandCode(l_Statements[s]), p_DoneToken, (ushort)(l_Last ? 0x10 : 0x11));
                     }
                 }
                 catch (Exception ex)
