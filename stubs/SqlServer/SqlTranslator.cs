@@ -32,7 +32,8 @@ namespace SqlServerStandIn
         }
 
         /// <summary>
-        /// Drops lock hints, turns top N into limit N, SCOPE_IDENTITY() into last_insert_rowid(),
+        /// Drops lock hints, turns top N into limit N and top N percent into a limit of the first
+        /// ceiling(count * N / 100) rows, SCOPE_IDENTITY() into last_insert_rowid(),
         /// "delete T" into "delete from T" and an int identity(1,1) primary key into an SQLite
         /// autoincrement key.
         /// </summary>
@@ -42,9 +43,12 @@ namespace SqlServerStandIn
             l_Sql = Regex.Replace(l_Sql, @"SCOPE_IDENTITY\(\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
             l_Sql = Regex.Replace(l_Sql, @"^delete\s+(?!from\b)", "delete from ", RegexOptions.IgnoreCase);
             l_Sql = Regex.Replace(l_Sql, @"\bint\s+identity\s*\(\s*1\s*,\s*1\s*\)\s+primary\s+key", "integer primary key autoincrement", RegexOptions.IgnoreCase);
-            Match l_Top = Regex.Match(l_Sql, @"\btop\s+(\d+)\s", RegexOptions.IgnoreCase);
+            Match l_Top = Regex.Match(l_Sql, @"\btop\s+(\d+)\s+(percent\s)?", RegexOptions.IgnoreCase);
             if (l_Top.Success)
-                l_Sql = l_Sql.Remove(l_Top.Index, l_Top.Length) + " limit " + l_Top.Groups[1].Value;
+            {
+                l_Sql = l_Sql.Remove(l_Top.Index, l_Top.Length);
+                l_Sql += " limit " + (l_Top.Groups[2].Success ? "(select (count(*) * " + l_Top.Groups[1].Value + " + 99) / 100 from (" + l_Sql + "))" : l_Top.Groups[1].Value);
+            }
             return l_Sql;
         }
 

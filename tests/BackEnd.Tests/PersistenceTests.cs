@@ -82,6 +82,13 @@ namespace BackEnd.Tests
 				top.OrderByInfo.Add(new OrderByInfo("Score", ListSortDirection.Descending));
 				Assert.Equal(new[] { "Ann", "Cid" }, Names(db.Actions().LoadData(typeof(PersonCollection), top), "Name"));
 
+				SelectCommandOption percent = new SelectCommandOption();
+				percent.SelectOptions.Top = 70;
+				percent.SelectOptions.UsePercentForTop = true;
+				percent.Sentence.Filters.Add(new ColumnFilterInfo("Id", FilterOperator.In, new[] { 1, 2, 3, 5 }));
+				percent.OrderByInfo.Add(new OrderByInfo("Score", ListSortDirection.Ascending));
+				Assert.Equal(new[] { "Bob", "Dan", "Cid" }, Names(db.Actions().LoadData(typeof(PersonCollection), percent), "Name"));
+
 				Child example = new Child();
 				example["Label"] = " a ";
 				SelectCommandOption byExample = new SelectCommandOption();
