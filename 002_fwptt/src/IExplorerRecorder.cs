@@ -142,7 +142,16 @@ namespace fwptt
             req.RequestType = Method.ToUpper();
 
             if (req.RequestType == "POST")
-                req.PostParams = BaseTemplateExecuteClass.ParseRequestData(HttpUtility.UrlDecode(PostData));
+            {
+                // The body is split first and each name and value decoded after, so an encoded
+                // '&' or '=' stays inside its value.
+                req.PostParams = BaseTemplateExecuteClass.ParseRequestData(PostData);
+                foreach (RequestParam l_Param in req.PostParams)
+                {
+                    l_Param.ParamName = HttpUtility.UrlDecode(l_Param.ParamName);
+                    l_Param.ParamValue = HttpUtility.UrlDecode(l_Param.ParamValue);
+                }
+            }
 
             req.EndEdit();
         }
@@ -189,7 +198,8 @@ namespace fwptt
                 BackupProxyServer = key.GetValue("ProxyServer");
 
                 key.SetValue("ProxyEnable", 1);
-                key.SetValue("ProxyServer", l_ProxyIP.ToString() + ":" + l_ProxyPort.ToString());
+                // IPEndPoint writes an IPv6 address in brackets before the port.
+                key.SetValue("ProxyServer", new IPEndPoint(l_ProxyIP, l_ProxyPort).ToString());
                 key.Close();
                 ProxyIsSet = true;
             }
@@ -256,8 +266,11 @@ namespace fwptt
             //Get required instances
             IPHostEntry ipEntry = Dns.GetHostEntry(hostName);
 
-            // This takes the first address the DNS lookup returns, which may be IPv6; a host with
-            // no addresses throws here.
+            // The first IPv4 address the DNS lookup returns is taken, else the first address; a
+            // host with no addresses throws here.
+            foreach (IPAddress l_Address in ipEntry.AddressList)
+                if (l_Address.AddressFamily == AddressFamily.InterNetwork)
+                    return l_Address;
             return ipEntry.AddressList[0];
         }
 

@@ -46,7 +46,10 @@ namespace BackEnd.Tests
 			List<string> seen = new List<string>();
 			coll.PropertyModified += (ge, args) => seen.Add((string)ge["Name"] + ":" + args.Property.PropertyName);
 			coll[1]["Name"] = "c";
-			Assert.Equal(new[] { "c:Name" }, seen);
+			Person replacement = new Person();
+			coll[0] = replacement;
+			replacement["Name"] = "r";
+			Assert.Equal(new[] { "c:Name", "r:Name" }, seen);
 		}
 
 		[Fact]

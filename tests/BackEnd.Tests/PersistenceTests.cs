@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Data.SqlClient;
 using DataHolder.Containers;
 using DataHolder.DataPersistence;
 using DataHolder.DataPersistence.DBAProvider;
@@ -67,6 +68,25 @@ namespace BackEnd.Tests
 				Assert.Equal(new[] { "c1" }, Names((ChildCollection)people[1]["Children"], "Label"));
 				Assert.Empty((ChildCollection)people[0]["Children"]);
 				Assert.Equal(new[] { "load anna", "load Cid", "load Ann" }, action.Calls);
+			}
+		}
+
+		[Fact]
+		public void PersistorLoadsOneRecordAsUnchanged()
+		{
+			using (TestDatabase db = new TestDatabase())
+			using (SqlConnection conn = new SqlConnection(db.ConnectionString))
+			{
+				conn.Open();
+				GenericDataPropertiesHolder holder = PersistenceManager.GetProperty(typeof(Person));
+				FilterSentence byId = new FilterSentence();
+				byId.Filters.Add(new ColumnFilterInfo("Id", FilterOperator.Equal, 3));
+				IDbCommand cmd = db.Connections["main"].CommandProvider.GetSelectCommand(holder, byId, null, CommandLockType.Normal, null);
+				cmd.Connection = conn;
+				GenericData cid = new Person();
+				Assert.True(new DatabasePersistor().LoadData(cmd, holder, ref cid));
+				Assert.Equal("Cid", cid["Name"]);
+				Assert.Equal(GenericDataState.Unchanged, cid.State);
 			}
 		}
 
@@ -194,6 +214,24 @@ namespace BackEnd.Tests
 				Assert.Equal("Bobby", people[2]["Name"]);
 				Assert.Equal(new[] { "Ann", "Robert", "Cid", "anna", "Dan" }, Names(LoadPeople(db), "Name"));
 			}
+		}
+
+		[Fact]
+		public void SaveMappingWithoutConcurrencyFieldsOrForAnOutputParameter()
+		{
+			using (TestDatabase db = new TestDatabase())
+			{
+				db.Execute("delete from Child where ChildId > 1");
+				ChildCollection children = (ChildCollection)db.Actions().LoadData(typeof(ChildCollection), new SelectCommandOption(), "Unchecked");
+				children[0]["Label"] = "only";
+				db.Actions().SaveData(children, "Unchecked");
+				Assert.Equal(new[] { "only" }, Names(db.Actions().LoadData(typeof(ChildCollection), new SelectCommandOption()), "Label"));
+			}
+
+			SqlCommand cmd = new SqlCommand();
+			cmd.Parameters.Add(new SqlParameter("@Label", "x") { SourceColumn = "Label" });
+			cmd.Parameters.Add(new SqlParameter("@Total", SqlDbType.Int) { SourceColumn = "Total", Direction = ParameterDirection.Output });
+			Assert.Equal(new[] { 2, 0 }, PersistenceManager.GetProperty(typeof(Child)).InsertProperty.GetSaveColumnMapping(new Child(), cmd.Parameters));
 		}
 	}
 }

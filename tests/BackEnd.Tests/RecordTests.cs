@@ -75,6 +75,9 @@ namespace BackEnd.Tests
 			Assert.Equal("Bob", c["Name"]);
 			Assert.NotSame(p["Children"], c["Children"]);
 			Assert.Equal("x", ((ChildCollection)c["Children"])[0]["Label"]);
+
+			p["Children"] = null;
+			Assert.Null(p.Clone()["Children"]);
 		}
 
 		[Fact]

@@ -68,8 +68,8 @@ namespace BackEnd.Tests
 				{
 					string site = "http://127.0.0.1:" + originPort;
 					Assert.Equal("origin:/a/b?x=1&y=two", client.GetStringAsync(site + "/a/b?x=1&y=two").Result);
-					HttpContent form = new StringContent("name=J%20D&age=3", Encoding.ASCII, "application/x-www-form-urlencoded");
-					Assert.Equal("origin:/formname=J%20D&age=3", client.PostAsync(site + "/form", form).Result.Content.ReadAsStringAsync().Result);
+					HttpContent form = new StringContent("name=J%20D&age=3&op=a%26b", Encoding.ASCII, "application/x-www-form-urlencoded");
+					Assert.Equal("origin:/formname=J%20D&age=3&op=a%26b", client.PostAsync(site + "/form", form).Result.Content.ReadAsStringAsync().Result);
 					Assert.Equal("origin:/lib/javascript", client.GetStringAsync(site + "/lib/javascript").Result);
 				}
 			}
@@ -93,6 +93,7 @@ namespace BackEnd.Tests
 			Assert.Equal("two", get.QueryParams[1].ParamValue);
 			Assert.Equal("J D", post.PostParams[0].ParamValue);
 			Assert.Equal("3", post.PostParams[1].ParamValue);
+			Assert.Equal("a&b", post.PostParams[2].ParamValue);
 			Assert.Equal(GenericDataState.Unchanged, get.State);
 			Assert.Equal(GenericDataState.Unchanged, post.PostParams[0].State);
 			recorder.Dispose();

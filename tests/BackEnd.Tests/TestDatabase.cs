@@ -123,6 +123,9 @@ namespace BackEnd.Tests
 				childFields.Add(new TablePersistenceField("ParentId", 0, "ParentId", null));
 				childFields.Add(new TablePersistenceField("Label", 0, "Label", null));
 				PersistenceManager.AddProperty(new GenericDataPropertiesHolder(typeof(Child), new PersistenceProperty(new DBDataSource("Child"), childFields)));
+				PersistenceFieldCollection labelOnly = new PersistenceFieldCollection();
+				labelOnly.Add(new TablePersistenceField("Label", 0, "Label", null, false));
+				PersistenceManager.AddProperty(new GenericDataPropertiesHolder(typeof(Child), new PersistenceProperty(new DBDataSource("Child"), labelOnly)), "Unchecked");
 
 				PersistenceFieldCollection joinedFields = new PersistenceFieldCollection();
 				joinedFields.Add(new TablePersistenceField("Label", 0, "Label", null));

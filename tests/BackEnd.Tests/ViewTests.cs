@@ -39,9 +39,38 @@ namespace BackEnd.Tests
 			PropertyDescriptor byName = ((ITypedList)view).GetItemProperties(null)["Name"];
 			Assert.Equal(0, ((IBindingList)view).Find(byName, "z"));
 			Assert.Equal(-1, ((IBindingList)view).Find(byName, "q"));
+			PropertyDescriptor plain = TypeDescriptor.GetProperties(typeof(fwptt.Data.Request))["URL"];
+			GenericDataCollection<fwptt.Data.Request> requests = new GenericDataCollection<fwptt.Data.Request>();
+			requests.AddNew().EndEdit();
+			Assert.Equal(-1, ((IBindingList)requests.DefaultView).Find(plain, "x"));
 
 			DataTable dt = view.ToDataTable();
 			Assert.Equal(new object[] { "z", "c", "b" }, new[] { dt.Rows[0]["Name"], dt.Rows[1]["Name"], dt.Rows[2]["Name"] });
+		}
+
+		[Fact]
+		public void SortedViewResetsBoundListsAndCopiesInViewOrder()
+		{
+			PersonCollection coll = CollectionTests.Loaded("b", "a", "c");
+			coll[2].Delete();
+			GenericDataCollectionView<Person> view = new GenericDataCollectionView<Person>(coll);
+			view.Sort("Name", ListSortDirection.Ascending);
+			List<ListChangedType> seen = new List<ListChangedType>();
+			view.ListChanged += (s, e) => seen.Add(e.ListChangedType);
+
+			Person[] rows = new Person[view.Count];
+			view.CopyTo(rows, 0);
+			Assert.Equal(new object[] { "a", "b" }, new[] { rows[0]["Name"], rows[1]["Name"] });
+
+			coll[1]["Name"] = "z";
+			Assert.Equal(new[] { ListChangedType.Reset }, seen);
+			view.RemoveSort();
+			Assert.False(view.IsSorted);
+			Assert.Equal(new[] { ListChangedType.Reset, ListChangedType.Reset }, seen);
+			Assert.Equal("b", view[0]["Name"]);
+
+			view.Dispose();
+			coll[0]["Name"] = "y";
 		}
 
 		[Fact]

@@ -221,8 +221,13 @@ namespace DataHolder.Containers
 
         public void Dispose()
         {
-            // Handlers registered on innerCollection in Initialize are not removed here, so later
-            // inner events still reach this object and fail on the null fields.
+            // The handlers registered on innerCollection in Initialize are removed, so a
+            // collection still in use no longer reaches this view.
+            if (innerCollection != null)
+            {
+                innerCollection.CollectionModified -= new GenericDataCollectionModified(innerCollection_CollectionModified);
+                innerCollection.PropertyModified -= new GenericDataPropertyModified(innerCollection_PropertyModified);
+            }
             innerCollection = null;
             Positions = null;
             CollectionModified = null;
@@ -303,9 +308,8 @@ namespace DataHolder.Containers
             {
                 for (int i = 0; i < this.Count; i++)
                 {
-                    // Values are matched with Equals; a null property value throws
-                    // NullReferenceException.
-                    if (property.GetValue(this.innerCollection.GetObjectAt(Positions[i])).Equals(key))
+                    // Values are matched with Equals; a null property value matches only a null key.
+                    if (object.Equals(property.GetValue(this.innerCollection.GetObjectAt(Positions[i])), key))
                         return i;
                 }
                 return -1;
@@ -450,11 +454,12 @@ namespace DataHolder.Containers
         {
             lock (innerCollection.SyncRoot)
             {
-                // After this the order is the source order, but lIsSorted stays true and no Reset
-                // is raised.
+                // After this the order is the source order; a Reset tells bound controls so.
                 lSortProperty = null;
+                lIsSorted = false;
                 SetPositions();
             }
+            ExecuteListChangedEvents(ListChangedType.Reset, 0);
         }
 
         public object AddNew()
@@ -508,8 +513,8 @@ namespace DataHolder.Containers
         void IList.Insert(int index, object value)
         {
             // The value is inserted at the source position of the current row, which is not
-            // necessarily that view index once the view is sorted.
-            innerCollection.Insert(Positions[index], (GenericData)value);
+            // necessarily that view index once the view is sorted; index Count appends.
+            innerCollection.Insert(index < Positions.Length ? Positions[index] : innerCollection.Count, (GenericData)value);
         }
 
         void IList.Remove(object value)
@@ -543,8 +548,8 @@ namespace DataHolder.Containers
         int IList.Add(object value)
         {
             innerCollection.Add((GenericData)value);
-            // Always returns 1, not the index where the item ended up.
-            return 1;
+            // The view index where the item ended up, or -1 when the view hides it.
+            return ((IList)this).IndexOf(value);
         }
 
         bool IList.IsFixedSize
@@ -578,9 +583,9 @@ namespace DataHolder.Containers
 
         void ICollection.CopyTo(Array array, int index)
         {
-            // Copies the whole inner collection, including hidden rows and in source order, and
-            // the array must be a GenericData[].
-            innerCollection.CopyTo((GenericData[])array, index);
+            // Copies the visible rows in view order.
+            for (int i = 0; i < Positions.Length; i++)
+                array.SetValue(innerCollection.GetObjectAt(Positions[i]), index + i);
         }
 
         //ICollection Members
@@ -733,13 +738,14 @@ namespace DataHolder.Containers
         {
             lock (innerCollection.SyncRoot)
             {
-                // The view is sorted again on every property change, so a row may move. The index
-                // is looked up after the sort so that it is correct.
+                // The view is sorted again on every property change, so rows may move, and a
+                // sorted view then raises a Reset. The index is looked up after the sort so that
+                // it is correct.
                 if (this.SortProperty != null)
                     DoSort(SortProperty, SortDirection);
 
                 // If ge is hidden, IndexOf returns -1 and ItemChanged is raised with -1.
-                ExecuteListChangedEvents(ListChangedType.ItemChanged, ((IList)this).IndexOf(ge));
+                ExecuteListChangedEvents(this.SortProperty != null ? ListChangedType.Reset : ListChangedType.ItemChanged, ((IList)this).IndexOf(ge));
 
                 if (PropertyModified != null)
                     PropertyModified(ge, args);

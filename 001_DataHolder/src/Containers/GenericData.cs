@@ -28,6 +28,7 @@ namespace DataHolder.Containers
         public const string OriginalValuesSerializationIdentifier = "Orig_Val";
         public const string IntermediarValuesSerializationIdentifier = "Interm_Val";
         public const string HasOriginalValuesLabel = "HasOrig_Vals_";
+        public const string HasIntermediarValuesLabel = "HasInterm_Vals_";
         protected abstract PropertyCollection NewPropertyCollection { get; }
         public event GenericDataPropertyModified PropertyModified;
 
@@ -174,6 +175,23 @@ namespace DataHolder.Containers
 
                     if (lChanged)
                     {                    
+                        // The Deleted check comes before any snapshot or write, so a deleted
+                        // record is left untouched when it throws.
+                        switch (lState)
+                        {
+                            case GenericDataState.Added:
+                                break;
+                            case GenericDataState.Detached:
+                                break;
+                            case GenericDataState.Modified:
+                                break;
+                            case GenericDataState.Unchanged:
+                                lState = GenericDataState.Modified;
+                                break;
+                            case GenericDataState.Deleted:
+                                throw new Exception("An Deleted Data can't be modified");
+                        }
+
                         // The original snapshot is taken once, before the first real change, and
                         // survives until AcceptChanges or RejectChanges.
                         if (lOriginalValues == null)
@@ -191,24 +209,7 @@ namespace DataHolder.Containers
                             lValues.CopyTo(lIntermediarValues, 0);                           
                         }
 
-                        // The value is stored before the Deleted check below, so the throw comes
-                        // after the write has already happened.
                         lValues[PropertyIndex] = value;
-
-                        switch (lState)
-                        {
-                            case GenericDataState.Added:
-                                break;
-                            case GenericDataState.Detached:
-                                break;
-                            case GenericDataState.Modified:
-                                break;
-                            case GenericDataState.Unchanged:
-                                lState = GenericDataState.Modified;
-                                break;
-                            case GenericDataState.Deleted:
-                                throw new Exception("An Deleted Data can't be modified");
-                        }
 
                         // Parent is notified before PropertyModified subscribers.
                         GEChangeEventArgs lgechargsccol = new GEChangeEventArgs(lProperties[PropertyIndex], GEChangeEventArgs.ChangeEventType.FieldChange);
@@ -482,7 +483,8 @@ namespace DataHolder.Containers
 
             }
 
-            if (InEdit)
+            // An edit opened by BeginEdit has no intermediar snapshot until the first write.
+            if (info.GetBoolean(HasIntermediarValuesLabel))
             {
                 lIntermediarValues = new object[lProperties.Count];
 
@@ -512,6 +514,7 @@ namespace DataHolder.Containers
             info.AddValue(StateLabel, (int)State);
             info.AddValue(InEditLabel, lInEdit);
             info.AddValue(HasOriginalValuesLabel, lOriginalValues != null);
+            info.AddValue(HasIntermediarValuesLabel, lIntermediarValues != null);
 
             int i;
             for (i = 0; i < lProperties.Count; i++)
@@ -544,8 +547,9 @@ namespace DataHolder.Containers
 
         /// <summary>
         /// Expects a GSR element carrying the state attributes, followed by one element per
-        /// property. Events are suppressed so restored values neither create snapshots nor notify.
-        /// Unknown elements are skipped.
+        /// property, and reads up to and including the wrapper's end element. Events are
+        /// suppressed so restored values neither create snapshots nor notify. Unknown elements are
+        /// skipped.
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
@@ -578,6 +582,8 @@ namespace DataHolder.Containers
                 reader.Read();
             }
 
+            // The record's own end element is read too, as the XML serializer expects of a member.
+            reader.ReadEndElement();
             SuppressEvents = false;
 
            
@@ -779,8 +785,8 @@ namespace DataHolder.Containers
 
         /// <summary>
         /// Needs a public parameterless constructor. Scalar values are shared, not deep-copied;
-        /// child records and collections are cloned. Events stay suppressed, so the clone has no
-        /// snapshots, and it takes the source's state.
+        /// child records and collections are cloned, and a null child stays null. Events stay
+        /// suppressed, so the clone has no snapshots, and it takes the source's state.
         /// </summary>
         public GenericData Clone()
         {
@@ -793,10 +799,15 @@ namespace DataHolder.Containers
                     lRet[i] = this[i];
                 else if (Properties[i] is DataHolder.Containers.Property.TypedProperty)
                 {
-                    if (Properties[i].PropertyType.IsSubclassOf(typeof(DataHolder.Containers.GenericData)))
+                    if (this[i] == null)
+                        lRet[i] = null;
+                    else if (Properties[i].PropertyType.IsSubclassOf(typeof(DataHolder.Containers.GenericData)))
                         lRet[i] = ((DataHolder.Containers.GenericData)this[i]).Clone();
                     else if (Properties[i].PropertyType.IsSubclassOf(typeof(DataHolder.Containers.GenericDataCollection)))
                         lRet[i] = ((DataHolder.Containers.GenericDataCollection)this[i]).Clone();
+                    // Cloned children report their changes to the clone.
+                    if (lRet[i] != null)
+                        ((IGenericDataParent)lRet[i]).Parent = lRet;
                 }
                 lRet.lState = this.State;
 

@@ -134,10 +134,11 @@ namespace DataHolder.Containers
 		/// <param name="value">New item to be set</param>
 		public void SetObjectAt(int index, GenericData value)
 		{
-			// The event is raised before OnSet. The new record's Parent is not set here, unlike in
-			// Add and Insert.
+			// The event is raised before OnSet. As in Add and Insert, the new record's Parent is
+			// set so that its changes reach this collection.
 			GenericData oldValue = l_CurrentRecords[index];
 
+			value.Parent = this;
 			l_CurrentRecords[index] = value;
 
 			if (l_CollectionModified != null)
@@ -412,13 +413,13 @@ namespace DataHolder.Containers
 		/// <returns>True if removed, otherwise false</returns>
 		public bool Remove(GenericData ge)
 		{
-			// Records in the Detached state are removed without raising any event. If the record
-			// is missing, index is -1 and OnRemove still runs for non-detached records.
+			// Records in the Detached state are removed without raising any event, and a record
+			// that is not in the collection raises none either.
 			int index = l_CurrentRecords.IndexOf(ge);
 
 			bool ret = l_CurrentRecords.Remove(ge);
 
-			if (ge.State != GenericDataState.Detached)
+			if (ret && ge.State != GenericDataState.Detached)
 				OnRemove(index, ge);
 
 			return ret;
@@ -541,6 +542,7 @@ namespace DataHolder.Containers
 		public void ReadXml(XmlReader reader)
 		{
 			// Expects a wrapper element followed by Item elements; anything else ends the loop.
+			// The wrapper's end element is read too, as the XML serializer expects of a member.
 			// Records are appended through Add, so events fire.
 			if (reader.NodeType == XmlNodeType.None)
 				reader.Read();
@@ -548,6 +550,7 @@ namespace DataHolder.Containers
 			if (reader.NodeType == XmlNodeType.Element)
 			{
 				GenericData ge;
+				bool l_IsEmpty = reader.IsEmptyElement;
 
 				reader.Read();
 
@@ -555,12 +558,17 @@ namespace DataHolder.Containers
 				{
 					ge = (GenericData)Activator.CreateInstance(this.GenericDataType);
 
-					ge.ReadXml(reader);
+					// The record reads its Item element through a subtree reader, which stops
+					// on the Item's end element.
+					ge.ReadXml(reader.ReadSubtree());
 
 					Add(ge);
 
 					reader.Read();
 				}
+
+				if (!l_IsEmpty)
+					reader.ReadEndElement();
 			}
 		}
 

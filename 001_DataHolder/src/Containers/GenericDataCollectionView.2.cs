@@ -40,9 +40,9 @@ namespace DataHolder.Containers
 
 		public void Insert(int index, GD value)
 		{
-			// The new item goes in at the source position of the view row at index, so index must
-			// already exist in the view; it cannot append at the end.
-			typedInnerCollection.Insert(Positions[index], value);
+			// The new item goes in at the source position of the view row at index; index Count
+			// appends.
+			((IList)this).Insert(index, value);
 		}
 
 		public void Remove(GD value)
@@ -72,9 +72,8 @@ namespace DataHolder.Containers
 
 		public void CopyTo(GD[] array, int index)
 		{
-			// The cast only succeeds when the array's runtime type is compatible with
-			// GenericData[]; items are copied in source order, not view order.
-			typedInnerCollection.CopyTo((GenericData[])array, index); 
+			// Copies the visible rows in view order.
+			((ICollection)this).CopyTo(array, index);
 		}
 
 		#endregion

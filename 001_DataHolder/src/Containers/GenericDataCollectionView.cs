@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 
 using DataHolder.Containers.Property;
 using DataHolder.DataPersistence;
@@ -80,8 +81,8 @@ namespace DataHolder.Containers
 		public void Insert(int index, GenericData value)
 		{
 			// Inserts at the source position that the view index maps to, not at the view index
-			// itself.
-			innerCollection.Insert(Positions[index], value);
+			// itself; index Count appends.
+			((IList)this).Insert(index, value);
 		}
 
 
@@ -140,8 +141,8 @@ namespace DataHolder.Containers
 		/// <param name="index">Starting position index of array to copy items</param>
 		public void CopyTo(GenericData[] array, int index)
 		{
-			// Copies in source order, not in view order.
-			innerCollection.CopyTo(array, index);
+			// Copies the visible rows in view order.
+			((ICollection)this).CopyTo(array, index);
 		}
 
 

@@ -17,8 +17,8 @@ namespace DataHolder.Containers
 
 
 		/// <summary>
-		/// Visits a record once per pass: InSerialization marks it as visited, so records reachable
-		/// twice through properties are numbered once and cycles end.
+		/// Visits a record once per pass: InSerialization marks it as visited, and the clearing pass
+		/// unmarks it, so records reachable twice through properties are walked once and cycles end.
 		/// </summary>
 		internal static void GenericDataPreSerializatonAction(object data, SerializationHelper srinfo)
 		{
@@ -26,6 +26,9 @@ namespace DataHolder.Containers
 			int i;
 			if (srinfo.ClearSerialization == true)
 			{
+				// A record already cleared in this pass is not walked again.
+				if (ge.InSerialization == false)
+					return;
 				ge.SerializationNo = 0;
 				ge.InSerialization = false;
 
@@ -59,6 +62,8 @@ namespace DataHolder.Containers
 			int i;
 			if (srinfo.ClearSerialization == true)
 			{
+				if (ge.InSerialization == false)
+					return;
 				ge.InSerialization = false;
 
 				for (i = 0; i < ge.Count; i++)

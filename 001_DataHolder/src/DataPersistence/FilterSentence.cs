@@ -93,7 +93,9 @@ namespace DataHolder.DataPersistence
 		public void Dispose()
 		{
 			// Nested sentences are disposed recursively, but the filters are only cleared. After
-			// this call Filters and Sentences return null.
+			// this call Filters and Sentences return null, and a second call does nothing.
+			if (l_filters == null)
+				return;
 			l_filters.Clear();
 			l_filters = null;
 			l_Sentences.Dispose();

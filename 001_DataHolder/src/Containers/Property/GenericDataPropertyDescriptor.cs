@@ -73,8 +73,8 @@ namespace DataHolder.Containers.Property
 		}
 		public override Type ComponentType
 		{
-			// Returns the field's value type rather than the record type, matching PropertyType.
-			get{return l_propertyCollection[this.l_propertyIndex].PropertyType;}
+			// The descriptor reads GenericData records; PropertyType gives the field's value type.
+			get{return typeof(GenericData);}
 		}
 		public int PropertyIndex
 		{

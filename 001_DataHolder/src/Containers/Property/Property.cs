@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Xml;
 using DataHolder.DataPersistence;
 using DataHolder.DataPersistence.DBAProvider;
@@ -32,8 +33,7 @@ namespace DataHolder.Containers.Property
 			_PropertyType = type;
 			_Mandatory    = false;
 
-			// Comparer is picked from the type given here; changing PropertyType later does not
-			// pick it again.
+			// Comparer is picked from the type given here, and again when PropertyType changes.
 			SetComparerDelegate(); 
 		}
 
@@ -68,8 +68,8 @@ namespace DataHolder.Containers.Property
 			else if(_PropertyType==typeof(UInt32))Comparer = new ComparerDelagate(CompareUInt    );
 			else if(_PropertyType==typeof(UInt64))Comparer = new ComparerDelagate(CompareUInt    );
 			else if(_PropertyType==typeof(decimal))Comparer = new ComparerDelagate(CompareDecimal);
-			else if(_PropertyType==typeof(double)) Comparer = new ComparerDelagate(CompareDecimal); 
-			else if(_PropertyType==typeof(float))  Comparer = new ComparerDelagate(CompareDecimal); 
+			else if(_PropertyType==typeof(double)) Comparer = new ComparerDelagate(CompareDouble); 
+			else if(_PropertyType==typeof(float))  Comparer = new ComparerDelagate(CompareDouble); 
 			else if(_PropertyType==typeof(DateTime))Comparer = new ComparerDelagate(CompareDateTime);   
 			else                                   Comparer = new ComparerDelagate(CompareOther);
 		}
@@ -96,6 +96,8 @@ namespace DataHolder.Containers.Property
 			set
 			{
 				_PropertyType = value;
+				Comparer = null;
+				SetComparerDelegate();
 			}
 		}
 
@@ -160,7 +162,7 @@ namespace DataHolder.Containers.Property
 			if (currentValue==null || currentValue==DBNull.Value)
 				writer.WriteAttributeString("Null","1");
 			else
-				writer.WriteString(currentValue.ToString());
+				writer.WriteString(ToXmlText(currentValue));
 			writer.WriteEndElement();
 
 			// Extra versions go out as sibling elements named Orig_Val and Interm_Val followed by
@@ -172,7 +174,7 @@ namespace DataHolder.Containers.Property
 				if (currentValue==null || currentValue==DBNull.Value)
 					writer.WriteAttributeString("Null","1");
 				else
-					writer.WriteString(currentValue.ToString());
+					writer.WriteString(ToXmlText(currentValue));
 				writer.WriteEndElement();
 			}
 			if(SerializeIntermediarValues)
@@ -182,10 +184,21 @@ namespace DataHolder.Containers.Property
 				if (currentValue==null || currentValue==DBNull.Value)
 					writer.WriteAttributeString("Null","1");
 				else
-					writer.WriteString(currentValue.ToString());
+					writer.WriteString(ToXmlText(currentValue));
 				writer.WriteEndElement();
 			}
 		}
+		/// <summary>
+		/// Text in the invariant culture, and a DateTime with its fraction of a second (its Kind
+		/// is not kept), so that ReadXml gets the same value back on any machine.
+		/// </summary>
+		private static string ToXmlText(object Value)
+		{
+			if (Value is DateTime)
+				return ((DateTime)Value).ToString("yyyy-MM-ddTHH:mm:ss.fffffff", CultureInfo.InvariantCulture);
+			return Convert.ToString(Value, CultureInfo.InvariantCulture);
+		}
+
 		public override void ReadXml(System.Xml.XmlReader reader,GenericData ge,bool DeSerializeOriginalValues,bool DeSerializeIntermediarValues)
 		{
 			object currentValue=System.DBNull.Value;
@@ -200,7 +213,7 @@ namespace DataHolder.Containers.Property
 					currentValue=System.DBNull.Value;
 			}
 			else
-				currentValue=Convert.ChangeType(val,this.PropertyType);
+				currentValue=Convert.ChangeType(val,this.PropertyType,CultureInfo.InvariantCulture);
 			int pos=ge.Properties.IndexOf(this.PropertyName);
 			ge[pos]=currentValue;
 			if(DeSerializeOriginalValues)
@@ -218,7 +231,7 @@ namespace DataHolder.Containers.Property
 							currentValue=System.DBNull.Value;
 					}
 					else
-						currentValue=Convert.ChangeType(val,this.PropertyType);
+						currentValue=Convert.ChangeType(val,this.PropertyType,CultureInfo.InvariantCulture);
 				}
 				// When the element is absent, the value read last is stored again as the original.
 				ge[pos,GenericDataVersion.Original] = currentValue;
@@ -237,7 +250,7 @@ namespace DataHolder.Containers.Property
 							currentValue=System.DBNull.Value;
 					}
 					else
-						currentValue=Convert.ChangeType(val,this.PropertyType); 
+						currentValue=Convert.ChangeType(val,this.PropertyType,CultureInfo.InvariantCulture); 
 				}
 				ge[pos,GenericDataVersion.Intermediar]= currentValue;
 			}
@@ -272,9 +285,8 @@ namespace DataHolder.Containers.Property
 		}
 		private int CompareInt32(object Value1, object Value2)
 		{
-			// The subtraction is unchecked, so far-apart values wrap; for example int.MaxValue
-			// minus -1 gives a negative result.
-			return (int)Convert.ToInt32(Convert.ToInt32(Value1) - Convert.ToInt32(Value2)); 
+			// CompareTo, not a subtraction, so far-apart values cannot wrap.
+			return Convert.ToInt32(Value1).CompareTo(Convert.ToInt32(Value2)); 
 		}
 		private int CompareInt64(object Value1, object Value2)
 		{
@@ -287,6 +299,11 @@ namespace DataHolder.Containers.Property
 		private int CompareDecimal(object Value1, object Value2)
 		{
 			return Convert.ToDecimal(Value1).CompareTo(Convert.ToDecimal(Value2)); 
+		}
+		private int CompareDouble(object Value1, object Value2)
+		{
+			// Compared as double, so NaN, infinities and values beyond decimal's range do not throw.
+			return Convert.ToDouble(Value1).CompareTo(Convert.ToDouble(Value2)); 
 		}
 		private int CompareDateTime(object Value1, object Value2)
 		{

@@ -111,9 +111,8 @@ namespace DataHolder.Containers.Property
         public GenericDataProperty this[int index]
         {
             get { return _Properties[index]; }
-            // The name index is not rebuilt here, so name lookups still use the names present when
-            // the collection was built.
-            set { _Properties[index] = value; }
+            // The name index is rebuilt, so name lookups follow the replaced property.
+            set { _Properties[index] = value; InitPropNamesSpeeder(); }
         }
 
         #endregion

@@ -91,10 +91,12 @@ namespace DataHolder.Containers.Property
 				}
 				else
 				{
+					// The nested object reads this element through a subtree reader, which leaves
+					// the reader on the element's end for the caller to step past.
 					if (PropertyType.IsSubclassOf(typeof(GenericData)))
 					{
 						GenericData g = (GenericData)Activator.CreateInstance(PropertyType);
-						g.ReadXml(reader);
+						g.ReadXml(reader.ReadSubtree());
 						// Parent is set after reading so that the nested object is linked to its
 						// owner.
 						g.Parent = ge;
@@ -103,7 +105,7 @@ namespace DataHolder.Containers.Property
 					else if (PropertyType.IsSubclassOf(typeof(GenericDataCollection)))
 					{
 						GenericDataCollection gc = (GenericDataCollection)Activator.CreateInstance(PropertyType);
-						gc.ReadXml(reader);
+						gc.ReadXml(reader.ReadSubtree());
 						gc.Parent = ge;
 						ge[PropertyName]=gc;
 					}

@@ -125,8 +125,9 @@ namespace DataHolder.DataPersistence.DBAProvider
 				if (dr.Read())  { 
 					DataFound = true;
 					// Only the first row is read. Any further rows the command returns are
-					// ignored.
+					// ignored. As in LoadDatesFromDataReader, the loaded object counts as unchanged.
 					LoadDataFromDataReaderInternall(dr,gdph,ref geData,ref CacheColumnIndex);
+					geData.AcceptChanges();
 				}
 				dr.Close();
 			}
@@ -534,11 +535,15 @@ namespace DataHolder.DataPersistence.DBAProvider
 		/// <param name="SaveTypedProperties">if should save the typed properties - usually is true only if the data will come from IGDPStep</param>
 		/// <param name="ge">the object that will be saved</param>
 		public void SaveData(IDbConnection connection, IDbTransaction tran,CommandProvider cmdProvider, GenericDataPropertiesHolder[] gdphs, bool SaveTypedProperties, GenericData ge, object PersistenceInfo) {
-			// The keeper holds commands only for this call. It is not disposed if saving throws.
+			// The keeper holds commands only for this call, and is disposed even if saving throws.
 			CommandsKeeper cmds = new CommandsKeeper();
-			int i = GetGDPHIndex(ge.GetType(), gdphs);
-			SaveDataInternall(connection, tran, cmdProvider, gdphs, SaveTypedProperties, ge, ref cmds,i, PersistenceInfo);
-			cmds.Dispose();
+			try {
+				int i = GetGDPHIndex(ge.GetType(), gdphs);
+				SaveDataInternall(connection, tran, cmdProvider, gdphs, SaveTypedProperties, ge, ref cmds,i, PersistenceInfo);
+			}
+			finally {
+				cmds.Dispose();
+			}
 		}
 
 		/// <summary>
@@ -552,14 +557,18 @@ namespace DataHolder.DataPersistence.DBAProvider
 		/// <param name="geColl">GenericDataCollection tha will be saved</param>
 		public void SaveDates(IDbConnection connection, IDbTransaction tran, CommandProvider cmdProvider, GenericDataPropertiesHolder[] gdphs, bool SaveTypedProperties,GenericDataCollection geColl, object PersistenceInfo) {
 			CommandsKeeper cmds = new CommandsKeeper();
-			int i = GetGDPHIndex(geColl.GenericDataType, gdphs);
-			// One keeper is shared by every element, so the insert, update and delete commands are
-			// prepared once for the whole collection.
-			for (int r=0; r<geColl.Count; r++) {
-				GenericData ge = geColl.GetObjectAt(r);
-				SaveDataInternall(connection, tran, cmdProvider, gdphs, SaveTypedProperties, ge, ref cmds, i, PersistenceInfo);
-			}// end foreach ge
-			cmds.Dispose();
+			try {
+				int i = GetGDPHIndex(geColl.GenericDataType, gdphs);
+				// One keeper is shared by every element, so the insert, update and delete commands
+				// are prepared once for the whole collection.
+				for (int r=0; r<geColl.Count; r++) {
+					GenericData ge = geColl.GetObjectAt(r);
+					SaveDataInternall(connection, tran, cmdProvider, gdphs, SaveTypedProperties, ge, ref cmds, i, PersistenceInfo);
+				}// end foreach ge
+			}
+			finally {
+				cmds.Dispose();
+			}
 		}
 
 		//Comment: I have to do it with DataRelation and old fashion since I have three directions

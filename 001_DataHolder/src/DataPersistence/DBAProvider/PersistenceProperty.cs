@@ -108,8 +108,8 @@ namespace DataHolder.DataPersistence.DBAProvider
             for (int i = 0; i < paramcoll.Count; i++)
             {
                 IDataParameter ldp = (IDataParameter)paramcoll[i];
-                int PersistenceFieldColIndex = ge.Properties.IndexOf(ldp.SourceColumn);
-                if (ge.Properties[PersistenceFieldColIndex] is IDBGenericProperty)                
+                int PersistenceFieldColIndex = ge.Properties.Contains(ldp.SourceColumn) ? ge.Properties.IndexOf(ldp.SourceColumn) : -1;
+                if (PersistenceFieldColIndex >= 0 && ge.Properties[PersistenceFieldColIndex] is IDBGenericProperty)                
                     MappingIndex[i] = PersistenceFieldColIndex;                
                 else
                 {

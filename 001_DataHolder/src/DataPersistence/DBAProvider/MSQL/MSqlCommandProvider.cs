@@ -484,7 +484,6 @@ namespace DataHolder.DataPersistence.DBAProvider.MSQL
 
 			l_IsFirstColumn=false;
 
-			sbupdate.Append(" where ");
 			// Es necesario enviar  para actualizar  parámetros originales, para asegurar  que se actualice la fila
 			// si una columna fue actualizada por otro procedimiento, entonces no se actualiza
 			// Control de concurrencia optimista
@@ -500,10 +499,14 @@ namespace DataHolder.DataPersistence.DBAProvider.MSQL
 
 					if( lfield != null && lfield.SaveConcurrencyCheck )
 					{
+						// The where keyword is written with the first condition only.
 						if (l_IsFirstColumn)
 							sbupdate.Append(GetFilterSentenceOperatorString(FilterSentenceOperator.And));
 						else
+						{
+							sbupdate.Append(" where ");
 							l_IsFirstColumn=true;
+						}
 
 						sbupdate.Append(" ( ");
 						AddParameterField(ref sbupdate, DBAHolder.UpdateProperty.DBDataSource.DataTables, lfield);
