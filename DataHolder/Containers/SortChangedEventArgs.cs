@@ -1,7 +1,0 @@
-using System.ComponentModel;
-using DataHolder.Containers.Property;
-
-namespace DataHolder.Containers
-{
-
-}
