@@ -43,11 +43,7 @@ namespace fwptt
         object BackupProxyServer;
         bool ProxyIsSet = false;
 
-        /// <summary>
-        /// Despite the field name, these entries are path suffixes to exclude, exposed through
-        /// ExcludedRequests.
-        /// </summary>
-        string[] l_AcceptedRequests = new string[] { "javascript" };
+        string[] l_ExcludedRequests = new string[] { "javascript" };
         int l_ProxyPort = 10123;
         bool l_StartIEAutomatically = false;
 
@@ -178,8 +174,8 @@ namespace fwptt
         }
         public string[] ExcludedRequests
         {
-            get { return l_AcceptedRequests; }
-            set { l_AcceptedRequests = value; }
+            get { return l_ExcludedRequests; }
+            set { l_ExcludedRequests = value; }
         }
 
         void SetIEProxy()

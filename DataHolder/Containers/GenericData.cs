@@ -212,12 +212,12 @@ namespace DataHolder.Containers
                         lValues[PropertyIndex] = value;
 
                         // Parent is notified before PropertyModified subscribers.
-                        GEChangeEventArgs lgechargsccol = new GEChangeEventArgs(lProperties[PropertyIndex], GEChangeEventArgs.ChangeEventType.FieldChange);
+                        GEChangeEventArgs lChangeArgs = new GEChangeEventArgs(lProperties[PropertyIndex], GEChangeEventArgs.ChangeEventType.FieldChange);
                         if (lParent != null)
-                            lParent.GenericDataChildModified(this, lgechargsccol);
+                            lParent.GenericDataChildModified(this, lChangeArgs);
                             
                         if (PropertyModified != null)
-                            PropertyModified(this, lgechargsccol);
+                            PropertyModified(this, lChangeArgs);
                     }
                 }
                 
