@@ -60,7 +60,7 @@ namespace DataHolder.Containers
 			// Matches by reference, not Equals, and returns the view index, or -1 when the record
 			// is filtered out of the view.
 			for(int i=0;i<Positions.Length;i++)
-				if((object)value==(object)typedInnerCollection.GetObjectAt(Positions[i]))
+				if(value==typedInnerCollection.GetObjectAt(Positions[i]))
 					return i;
 		   return -1;
 		}

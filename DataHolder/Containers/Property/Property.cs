@@ -169,7 +169,7 @@ namespace DataHolder.Containers.Property
 			// the property name, in that order; ReadXml expects the same order.
 			if(SerializeOriginalValues)
 			{
-				writer.WriteStartElement("Orig_Val"+PropertyName);
+				writer.WriteStartElement(GenericData.OriginalValuesSerializationIdentifier+PropertyName);
 				currentValue=ge[PropertyIndex,GenericDataVersion.Original];
 				if (currentValue==null || currentValue==DBNull.Value)
 					writer.WriteAttributeString("Null","1");
@@ -179,7 +179,7 @@ namespace DataHolder.Containers.Property
 			}
 			if(SerializeIntermediarValues)
 			{
-				writer.WriteStartElement("Interm_Val"+PropertyName);
+				writer.WriteStartElement(GenericData.IntermediarValuesSerializationIdentifier+PropertyName);
 				currentValue=ge[PropertyIndex,GenericDataVersion.Intermediar];
 				if (currentValue==null || currentValue==DBNull.Value)
 					writer.WriteAttributeString("Null","1");
@@ -220,7 +220,7 @@ namespace DataHolder.Containers.Property
 			{
 				// Steps past the current element to reach the Orig_Val sibling.
 				reader.Read();
-				if(reader.IsStartElement("Orig_Val"+this.PropertyName))
+				if(reader.IsStartElement(GenericData.OriginalValuesSerializationIdentifier+this.PropertyName))
 				{
 					val=reader.ReadString();
 					if(val==null || val.Length==0)
@@ -239,7 +239,7 @@ namespace DataHolder.Containers.Property
 			if(DeSerializeIntermediarValues)
 			{
 				reader.Read();
-				if(reader.IsStartElement("Interm_Val"+this.PropertyName))
+				if(reader.IsStartElement(GenericData.IntermediarValuesSerializationIdentifier+this.PropertyName))
 				{
 					val=reader.ReadString();
 					if(val==null || val.Length==0)
@@ -276,12 +276,12 @@ namespace DataHolder.Containers.Property
 		private int CompareBool(object Value1, object Value2)
 		{
 			// The difference of 0 and 1 only gives -1, 0 or 1, so no overflow.
-			return (int)Convert.ToInt32(Value1) - Convert.ToInt32(Value2);
+			return Convert.ToInt32(Value1) - Convert.ToInt32(Value2);
 		}
 		private int CompareInt16(object Value1, object Value2)
 		{
 			// Int16 differences fit in an int, so subtracting is safe.
-			return (int)Convert.ToInt32(Convert.ToInt16(Value1) - Convert.ToInt16(Value2)); 
+			return Convert.ToInt16(Value1) - Convert.ToInt16(Value2); 
 		}
 		private int CompareInt32(object Value1, object Value2)
 		{

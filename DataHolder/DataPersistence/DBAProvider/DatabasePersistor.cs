@@ -219,13 +219,11 @@ namespace DataHolder.DataPersistence.DBAProvider
 			if (gdphs[gdphindex].TypeDataRelations == null)
 				return;
 			// for each TypeDataRelation
-			DataRelation dr;
 			FilterSentence cfi;
 			int[] ParentPropValueIndex;
 			int MasterPropIndex;
 			// for each typed properties load the typed data
-			foreach (DataRelation TempDataRelation in gdphs[gdphindex].TypeDataRelations) {
-				dr = TempDataRelation;
+			foreach (DataRelation dr in gdphs[gdphindex].TypeDataRelations) {
 				// Relations that are not marked to load with the master are skipped here and must
 				// be loaded by the caller.
 				if (!dr.LoadWithMaster) 
@@ -262,13 +260,11 @@ namespace DataHolder.DataPersistence.DBAProvider
 			// the collection shares the same property collection.
 			DataHolder.Containers.Property.PropertyCollection pColl = gecoll.GetObjectAt(0).Properties;
 			// for each TypeDataRelation
-			DataRelation dr;
 			FilterSentence cfi;
 			int[] ParentPropValueIndex;
 			int MasterPropIndex;
 			// for each typed properties load the typed data
-			foreach (DataRelation TempDataRelation in gdphs[gdphindex].TypeDataRelations) {
-				dr = TempDataRelation;
+			foreach (DataRelation dr in gdphs[gdphindex].TypeDataRelations) {
 				if (!dr.LoadWithMaster) 
 					continue;
 				// One filter is set up per relation and reused for every master in the loop below.

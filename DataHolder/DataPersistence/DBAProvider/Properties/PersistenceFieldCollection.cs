@@ -31,7 +31,7 @@ namespace DataHolder.DataPersistence.DBAProvider.Properties
 			get { return (APersistenceField)innerList[index];}
 			set
 			{
-				innerList[index] =(APersistenceField)value;
+				innerList[index] =value;
 			}
 		}
 
